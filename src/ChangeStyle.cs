@@ -13,7 +13,7 @@ public class ChangeStyle : Storyboard
 	{
 		switch (e.phase)
 		{
-			case UIEventPhase.HandleTrigger:
+			case XLAF_UIEventPhase.HandleTrigger:
 				{
 					MgrAudio.PlaySound("s_click.mp3", 0.5f);
 					break;

@@ -172,7 +172,7 @@ public class CheckUpdate : Storyboard
 	{
 		switch (e.phase)
 		{
-			case UIEventPhase.HandleTrigger:
+			case XLAF_UIEventPhase.HandleTrigger:
 				{
 					MgrAudio.PlaySound("s_click.mp3", 0.5f);
 					break;

@@ -60,7 +60,7 @@ public class GameConfig
     /// </summary>
     public static int combatPower = 0;
     public static string currApiUrl = "https://api.eosnewyork.io";
-    public static string checkUpdateUrl = "http://talnovia.com/pk/ck.php";
+    public static string checkUpdateUrl = MgrAppConfig.GetString("checkUpdateUrl", "http://talnovia.com/pk/ck.php");
 }
 
 [System.Serializable]
@@ -121,6 +121,27 @@ public class KnightsInfo
 [System.Serializable]
 public class KnightSkillsInfo
 {
+    public const int CODE_K1 = 11;
+    public const int CODE_K2 = 12;
+    public const int CODE_K3 = 13;
+    public const int CODE_K4 = 14;
+    public const int CODE_K5 = 15;
+    public const int CODE_K6 = 16;
+    public const int CODE_K7 = 17;
+    public const int CODE_A1 = 21;
+    public const int CODE_A2 = 22;
+    public const int CODE_A3 = 23;
+    public const int CODE_A4 = 24;
+    public const int CODE_A5 = 25;
+    public const int CODE_A6 = 26;
+    public const int CODE_A7 = 27;
+    public const int CODE_M1 = 31;
+    public const int CODE_M2 = 32;
+    public const int CODE_M3 = 33;
+    public const int CODE_M4 = 34;
+    public const int CODE_M5 = 35;
+    public const int CODE_M6 = 36;
+    public const int CODE_M7 = 37;
     public override string ToString()
     {
         return Newtonsoft.Json.JsonConvert.SerializeObject(this);
@@ -321,6 +342,7 @@ public class PKSendEndTurn : PKMessageBase
 [System.Serializable]   //  服务端发送匹配结果 "3"
 public class PKReceiveMatchResult : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.MatchResult;
     public PKMessageTypeS2C type = PKMessageTypeS2C.MatchResult;
     public string target = "";
     public List<string> users = new List<string>();
@@ -337,6 +359,7 @@ public class PKReceiveMatchResult : PKMessageBase
 [System.Serializable]   //  服务端发送游戏开始 "4"
 public class PKReceiveGameStart : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.GameStart;
     public PKMessageTypeS2C type = PKMessageTypeS2C.GameStart;
     public List<KnightsInfo> user1 = new List<KnightsInfo>();
     public List<KnightsInfo> user2 = new List<KnightsInfo>();
@@ -345,6 +368,7 @@ public class PKReceiveGameStart : PKMessageBase
 [System.Serializable]   //  服务端发送轮到该玩家行动 "5"
 public class PKReceiveYourTurn : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.YourTurn;
     public PKMessageTypeS2C type = PKMessageTypeS2C.YourTurn;
     public string turnuser = "";
     public int mage = 0;
@@ -354,6 +378,7 @@ public class PKReceiveYourTurn : PKMessageBase
 [System.Serializable]   //  服务端发送技能使用结果 "6"
 public class PKReceiveUseSkillResult : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.UseSkillResult;
     public PKMessageTypeS2C type = PKMessageTypeS2C.UseSkillResult;
     public int mage;
     public List<int> toknt = new List<int>();
@@ -430,6 +455,7 @@ public class PKReceiveUseSkillResult : PKMessageBase
 [System.Serializable]   //  服务端发送技能使用结果 节点用 "8"
 public class PKReceiveUseSkillResultEndTurn : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.UseSkillResultEndTurn;
     public PKMessageTypeS2C type = PKMessageTypeS2C.UseSkillResultEndTurn;
     public List<KnightsInfo> user1 = new List<KnightsInfo>();
     public List<KnightsInfo> user2 = new List<KnightsInfo>();
@@ -438,6 +464,7 @@ public class PKReceiveUseSkillResultEndTurn : PKMessageBase
 [System.Serializable]   //  服务端发送游戏结束 "7"
 public class PKReceiveGameOver : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.GameOver;
     public PKMessageTypeS2C type = PKMessageTypeS2C.GameOver;
     public string winner = "";
 }      
@@ -445,6 +472,7 @@ public class PKReceiveGameOver : PKMessageBase
 [System.Serializable]   //游戏结束返回,给他结算 “23”
 public class PKReceiveGameOver2 : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.GameOver2;
     public PKMessageTypeS2C type = PKMessageTypeS2C.GameOver2;
     public string winner = "";
 }
@@ -452,18 +480,21 @@ public class PKReceiveGameOver2 : PKMessageBase
 [System.Serializable]   //  服务端发送版本不一致 "122"
 public class PKReceiveInvalidVersion : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.InvalidVersion;
     public PKMessageTypeS2C type = PKMessageTypeS2C.InvalidVersion;
 }
 
 [System.Serializable]   //  服务端发送战力不一致 "123"
 public class PKReceiveCombatPowerNotMatch : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.CombatPowerNotMatch;
     public PKMessageTypeS2C type = PKMessageTypeS2C.CombatPowerNotMatch;
 }
 
 [System.Serializable]   //  服务端发送其他错误信息 "124"
 public class PKReceiveOtherError : PKMessageBase
 {
+    public const int CODE = (int)PKMessageTypeS2C.OtherError;
     public PKMessageTypeS2C type = PKMessageTypeS2C.OtherError;
     public string msg = "";
 }
@@ -578,7 +609,7 @@ public class PlayerPKTournaments
     public string GetTourNameWithLanguage()
     {
         if (!name.Contains("|")) { return name; }
-        switch (VALRIMEX.Public.MgrMultiLanguage.GetCurrentLanguage())
+        switch (XLAF.Public.MgrMultiLanguage.GetCurrentLanguage())
         {
             case "zh_cn":
                 return name.Split('|')[0];

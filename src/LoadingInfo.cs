@@ -11,6 +11,7 @@ public class LoadingInfo : Storyboard {
         public string account = "";
         public int loadtype;
         public LoadingInfoConfig() {}
+        public LoadingInfoConfig(string account) : this(account, 0) {}
         public LoadingInfoConfig(string account, int loadtype) {
             this.account = account;
             this.loadtype = loadtype;
@@ -161,7 +162,7 @@ public class LoadingInfo : Storyboard {
 
     public override void OnUIEvent(XLAF_UIEvent e)
     {
-        if (e.phase == UIEventPhase.Click) {
+        if (e.phase == XLAF_UIEventPhase.Click) {
             MgrAudio.PlaySound("s_click.mp3", 0.5f);
         }
     }

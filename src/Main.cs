@@ -1,5 +1,5 @@
 using UnityEngine;
-using VALRIMEX.Public;
+using XLAF.Public;
 
 public class Main : MonoBehaviour
 {
@@ -8,7 +8,7 @@ public class Main : MonoBehaviour
         // The scene and frame settings are set before the framework is started.
         MgrScene.destroyOnSceneChange = true;
         Application.targetFrameRate = 60;
-        VALRIMEXMain.Init();
+        XLAFMain.Init();
         Log.SetDebugLevel(0xF);
         Log.SetInnerLogShown(false);
         MgrMultiLanguage.Init();

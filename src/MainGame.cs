@@ -637,7 +637,7 @@ public class MainGame : Storyboard
 
 	public override void OnUIEvent(XLAF_UIEvent e)
 	{
-		if (e.phase == UIEventPhase.Began)
+		if (e.phase == XLAF_UIEventPhase.Began)
 		{
 			if (e.target.name == "BtnRefresh")
 			{

@@ -121,8 +121,8 @@ public class Menu : Storyboard
         servers.Clear();
         List<Dropdown.OptionData> listOpts = new List<Dropdown.OptionData>();
 
-        servers.Add("CN-BeiJing", "203.0.113.10");
-        servers.Add("US-Atlanta", "203.0.113.20");
+        servers.Add("CN-BeiJing", MgrAppConfig.GetString("server.CN-BeiJing", "203.0.113.10"));
+        servers.Add("US-Atlanta", MgrAppConfig.GetString("server.US-Atlanta", "203.0.113.20"));
         
         foreach (var item in servers)
         {
@@ -260,7 +260,7 @@ public class Menu : Storyboard
 
     public override void OverlayEnded(string overlaySceneceneName)
     {
-        if (overlaySceneceneName.Equals("InputAPIEndpoint")) {
+        if (overlaySceneceneName.StartsWith("InputAPIEndpoint")) {
             RefreshEndPoints(true);
         }
     }

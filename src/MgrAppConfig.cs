@@ -1,5 +1,5 @@
 using UnityEngine;
-using VALRIMEX.Public;
+using XLAF.Public;
 using SimpleJSON;
 
 /// <summary>

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using VALRIMEX.Public;
+using XLAF.Public;
 
-public class MgrAppData : VALRIMEXDataManagerImpl
+public class MgrAppData : XLAFDataManagerImpl
 {
     public class EOSApiEndpoint
     {

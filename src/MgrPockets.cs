@@ -1,5 +1,5 @@
 using UnityEngine;
-using VALRIMEX.Extension;
+using XLAF.Extension;
 
 /// <summary>
 /// Routes each wallet request to the wallet chosen at login, so AuthLogin must run before the other

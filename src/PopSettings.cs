@@ -119,7 +119,7 @@ public class PopSettings : Storyboard
 	{
 		switch (e.phase)
 		{
-		case UIEventPhase.HandleTrigger:
+		case XLAF_UIEventPhase.HandleTrigger:
 			{
                 if (!canClick) {
                     return;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using VALRIMEX.Public;
+using XLAF.Public;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

@@ -5,7 +5,7 @@ using System;
 using TP;
 using TPSDKSpace.TPObject;
 using UnityEngine;
-using VALRIMEX.Public;
+using XLAF.Public;
 
 /// <summary>
 /// Bridge to the TokenPocket wallet. It builds a request per platform and turns the wallet's reply

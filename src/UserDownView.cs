@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using VALRIMEX.Extension;
-using VALRIMEX.Public;
+using XLAF.Extension;
+using XLAF.Public;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
@@ -33,7 +33,7 @@ public class UserDownView : UserViewBase
         // Every child of "Skills" gets the shared OnClick handler; slots are told apart by their
         // object names "0".."4".
         for (int i = 0; i < skillsParent.childCount; i++) {
-            VALRIMEXEventTriggerListener.Get(skillsParent.GetChild(i).gameObject).onClick = OnClick;
+            XLAFEventTriggerListener.Get(skillsParent.GetChild(i).gameObject).onClick = OnClick;
         }
     }
 
@@ -61,15 +61,15 @@ public class UserDownView : UserViewBase
                 maingame.KnightClick(true, 3);
             }
         }else if(int.TryParse(go.name, out skillCode)){
-            VALRIMEX.Public.Log.Debug("skill.code", go.GetData(0));
+            XLAF.Public.Log.Debug("skill.code", go.GetData(0));
 
             // The cost is looked up by the skill code stored on the slot, not by the slot name; a
             // skill is refused while mana is below its cost, e.g. 2 mana against a cost of 3.
             if(GetMagPower()<GameConfig.skillDescription[go.GetData(0)].cost) {
-                VALRIMEX.Public.Log.Debug("法力值不足");
+                XLAF.Public.Log.Debug("法力值不足");
 
-                ConfirmConfig config = new ConfirmConfig(VALRIMEX.Public.MgrMultiLanguage.GetString("nomal.tips"), VALRIMEX.Public.MgrMultiLanguage.GetString("game.pk.nopower"));
-                config.SetButton2Text(VALRIMEX.Public.MgrMultiLanguage.GetString("nomal.ok"));
+                ConfirmConfig config = new ConfirmConfig(XLAF.Public.MgrMultiLanguage.GetString("nomal.tips"), XLAF.Public.MgrMultiLanguage.GetString("game.pk.nopower"));
+                config.SetButton2Text(XLAF.Public.MgrMultiLanguage.GetString("nomal.ok"));
                 config.SetCallback((i) => {
                 });
                 MgrPopup.Show(StyleConfig.Format("Confirm"), config);

@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 public class UserUpView : UserViewBase {
     public override void OnClick(GameObject go, PointerEventData eventData)
     {
-        VALRIMEX.Public.Log.Debug("UserUpView onClick", go.name);
+        XLAF.Public.Log.Debug("UserUpView onClick", go.name);
         if(go.name.Equals("K")) {
             if(!GetKnightIsDie(KnightsInfo.KnightType.Knight)){
                 maingame.KnightClick(false, 1);

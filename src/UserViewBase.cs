@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using VALRIMEX.Extension;
-using VALRIMEX.Public;
+using XLAF.Extension;
+using XLAF.Public;
 
 public class UserViewBase: MonoBehaviour
 {
@@ -300,9 +300,9 @@ public class UserViewBase: MonoBehaviour
         _InitKnights(archer, KnightsInfo.KnightType.Archer);
         _InitKnights(mage, KnightsInfo.KnightType.Mage);
         //绑定骑士按钮事件
-        VALRIMEXEventTriggerListener.Get(knight.gameObject).onClick = OnClick;
-        VALRIMEXEventTriggerListener.Get(archer.gameObject).onClick = OnClick;
-        VALRIMEXEventTriggerListener.Get(mage.gameObject).onClick = OnClick;
+        XLAFEventTriggerListener.Get(knight.gameObject).onClick = OnClick;
+        XLAFEventTriggerListener.Get(archer.gameObject).onClick = OnClick;
+        XLAFEventTriggerListener.Get(mage.gameObject).onClick = OnClick;
     }
     /// <summary>
     /// 点击骑士
