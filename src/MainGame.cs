@@ -1023,8 +1023,15 @@ public class MainGame : Storyboard
 		int rank = 1;
 		int n = -1;
 		bool joined = false;
-		// Ranks follow list order, starting at 1. Each call adds new rows to the content without
-		// removing earlier ones.
+		// Ranks follow list order, starting at 1. The rows of an earlier call are removed first,
+		// so a language switch does not list every player again.
+		for (int i = 0; i < content.childCount; i++)
+		{
+			if (content.GetChild(i).gameObject != tmprank)
+			{
+				UnityEngine.Object.Destroy(content.GetChild(i).gameObject);
+			}
+		}
 		foreach (PlayerPKTournaments.Tourplayer tourplayer in GameConfig.tournamentInfo.players)
 		{
 			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(tmprank);

@@ -100,8 +100,9 @@ public class MgrEOSMainnet
     }
 
     /// <summary>
-    /// Always calls back with a list, which is empty when the row is another owner's or the request
-    /// failed. An empty list therefore cannot tell "no knights" apart from "not loaded".
+    /// Always calls back with a list, which is empty when there is no row, the row is another
+    /// owner's or the request failed. An empty list therefore cannot tell "no knights" apart from
+    /// "not loaded".
     /// </summary>
     public static void LoadKnightsInfo(string account, Action<List<KnightsInfo>> callback)
     {
@@ -111,7 +112,7 @@ public class MgrEOSMainnet
                     {
                         XLAF.Public.Log.Debug("LoadKnightsInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
-                        if (resp["rows"][0]["owner"].ToString().Equals(account))
+                        if (resp["rows"].HasValues && resp["rows"][0]["owner"].ToString().Equals(account))
                         {
                             var knightsList = resp["rows"][0]["rows"].ToObject<List<KnightsInfo>>();
                             // Orders the knights by ascending type: -1 when x.type is lower, 1
@@ -148,8 +149,8 @@ public class MgrEOSMainnet
     }
 
     /// <summary>
-    /// Calls back with an empty KnightSkillsInfo when the row is another owner's, and with null
-    /// when the request did not finish.
+    /// Calls back with an empty KnightSkillsInfo when there is no row or the row is another owner's,
+    /// and with null when the request did not finish.
     /// </summary>
     public static void LoadSkillInfo(string account, Action<KnightSkillsInfo> callback)
     {
@@ -159,7 +160,7 @@ public class MgrEOSMainnet
                     {
                         XLAF.Public.Log.Debug("LoadSkillInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
-                        if (resp["rows"][0]["owner"].ToString().Equals(account))
+                        if (resp["rows"].HasValues && resp["rows"][0]["owner"].ToString().Equals(account))
                             callback(resp["rows"][0].ToObject<KnightSkillsInfo>());
                         else
                             callback(new KnightSkillsInfo());
