@@ -293,7 +293,7 @@ public class TokenPocket : PocketImpl {
 
     /// <summary>
     /// Handles the Android push-transaction reply. It routes by the actionId returned in the
-    /// response, not by currActionUUID.
+    /// response, the id that the request sent ("tp_signup" or "tp_getgift"), not by currActionUUID.
     /// </summary>
     private void onTpPushTransaction(String data)
     {
@@ -310,12 +310,12 @@ public class TokenPocket : PocketImpl {
 
         // Ids that match no case invoke no callback.
         switch (dataJO["actionId"].ToString()) {
-            case "action_signup":
+            case "tp_signup":
                 if (signupCallback != null) {
                     signupCallback(respData);
                 }
                 break;
-            case "action_getgift":
+            case "tp_getgift":
                 if (getGiftCallback != null) {
                     getGiftCallback(respData);
                 }

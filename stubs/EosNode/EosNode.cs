@@ -1,7 +1,8 @@
 // Replacement for the EOS chain node's HTTP API: POST /v1/chain/get_table_rows on 127.0.0.1,
-// answered from a JSON data file {code: {table: [rows...]}}. Rows are ordered by their primary key
-// (the EOS name value of "acc" or "owner", else "no", else file order); a query returns the rows
-// whose key is at least lower_bound, at most limit of them, and whether more follow.
+// answered from a JSON data file {code: {table: [rows...]}}, read again when it changes. Rows are
+// ordered by their primary key (the EOS name value of "acc" or "owner", else "no", else file
+// order); a query returns the rows whose key is at least lower_bound, at most limit of them, and
+// whether more follow.
 using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -15,7 +16,24 @@ namespace EosNode
         /// <summary>The chain's tables; a test may change them while the node runs.</summary>
         public JObject Data;
 
+        private readonly string file;
+        private DateTime loaded;
+
         public Node(JObject data) { Data = data; }
+
+        /// <summary>Serves a data file, read again whenever it changes, so an edit acts as a transaction.</summary>
+        public Node(string file)
+        {
+            this.file = file;
+            Reload();
+        }
+
+        private void Reload()
+        {
+            if (file == null || File.GetLastWriteTimeUtc(file) == loaded) return;
+            loaded = File.GetLastWriteTimeUtc(file);
+            Data = JObject.Parse(File.ReadAllText(file));
+        }
 
         public static ulong NameValue(string name)
         {
@@ -54,6 +72,7 @@ namespace EosNode
         {
             lock (this)
             {
+                Reload();
                 var table = Data[(string)request["code"]]?[(string)request["table"]] as JArray ?? new JArray();
                 var lower = Bound(request["lower_bound"]);
                 var limit = request["limit"] == null ? 10 : (int)request["limit"];
@@ -110,7 +129,7 @@ namespace EosNode
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 if (args[i] == "--data") file = args[i + 1];
             }
-            var node = new Node(JObject.Parse(File.ReadAllText(file)));
+            var node = new Node(file);
             node.Start(port);
             Console.WriteLine("EOS node replacement on http://127.0.0.1:" + port + " serving " + file);
             Thread.Sleep(Timeout.Infinite);
