@@ -162,6 +162,11 @@ namespace UnityEngine
         {
             var go = Open(path);
             if (go == null) return;
+            if (!go.activeInHierarchy)
+            {
+                Console.WriteLine("not shown: " + path);
+                return;
+            }
             var listener = go.FindComponent<XLAFEventTriggerListener>();
             if (listener != null && listener.onClick != null)
             {
