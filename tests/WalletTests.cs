@@ -106,6 +106,7 @@ public class WalletTests
         Chain.Row("status", "alice1")["tourstat"] = tourstat;
         Login("alice1");
         WaitFor(() => Scene == "MainGame_o");
+        Player.Click("MainGame_o/TabBottom/BtnTab3");
         Player.Click("MainGame_o/Tab3/BtnJoinTour");
         Assert.Equal(message, Text("Confirm_o/Content"));
     }
@@ -115,6 +116,7 @@ public class WalletTests
     {
         WalletLogin("TokenPocket", "bob1");
         WaitFor(() => Scene == "MainGame_o");
+        Player.Click("MainGame_o/TabBottom/BtnTab3");
         Player.Click("MainGame_o/Tab3/BtnJoinTour");
         Assert.Equal("Connecting...", Text("MaskTip_o/Tip"));
         Assert.Equal("6", GameConfig.roomid);
@@ -122,6 +124,7 @@ public class WalletTests
 
         WalletLogin("TokenPocket", "alice1");
         WaitFor(() => Scene == "MainGame_o");
+        Player.Click("MainGame_o/TabBottom/BtnTab3");
         Player.Click("MainGame_o/Tab3/BtnJoinTour");
         Assert.Contains("\"amount\": 0.5000", Output.ToString());
         Player.Wait(0.5f);

@@ -50,6 +50,7 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             State = HTTPRequestStates.Processing;
+            var generation = Player.Generation;
             Task.Run(async () =>
             {
                 HTTPResponse response = null;
@@ -79,7 +80,7 @@ namespace BestHTTP
                         State = e.InnerException is TimeoutException ? HTTPRequestStates.ConnectionTimedOut : HTTPRequestStates.Error;
                     }
                 }
-                Player.Post(() => callback(this, response));
+                Player.Post(() => callback(this, response), generation);
             });
             return this;
         }

@@ -41,12 +41,14 @@ namespace Pomelo.DotNetClient
         private TcpClient tcp;
         private StreamWriter writer;
         private int nextId;
+        private int generation;
         private readonly Dictionary<int, Action<Message>> pending = new Dictionary<int, Action<Message>>();
         private readonly Dictionary<string, Action<Message>> handlers = new Dictionary<string, Action<Message>>();
 
         /// <summary>Connects in the background; the callback gets whether it worked, on the main thread.</summary>
         public void initClient(string host, int port, Action<bool> callback)
         {
+            generation = Player.Generation;
             new Thread(() =>
             {
                 try
@@ -54,12 +56,12 @@ namespace Pomelo.DotNetClient
                     tcp = new TcpClient();
                     tcp.Connect(host, port);
                     writer = new StreamWriter(tcp.GetStream()) { AutoFlush = true };
-                    Player.Post(() => callback(true));
+                    Player.Post(() => callback(true), generation);
                 }
                 catch (Exception e)
                 {
                     Console.WriteLine("Pomelo: connect to " + host + ":" + port + " failed: " + e.Message);
-                    Player.Post(() => callback(false));
+                    Player.Post(() => callback(false), generation);
                     return;
                 }
                 Read(tcp);
@@ -83,7 +85,7 @@ namespace Pomelo.DotNetClient
                         if (packet["id"] != null && pending.Remove((int)packet["id"], out action)) { }
                         else if (route != null) handlers.TryGetValue(route, out action);
                     }
-                    if (action != null) Player.Post(() => action(new Message(route, body)));
+                    if (action != null) Player.Post(() => action(new Message(route, body)), generation);
                 }
             }
             catch (Exception) { }

@@ -31,8 +31,20 @@ namespace UnityEngine
 
         public static GameObject root { get; private set; }
 
+        /// <summary>Counts the starts of the game; work begun before a new start is dropped with it.</summary>
+        public static int Generation { get; private set; }
+
         /// <summary>Hands a callback from another thread to the game; it runs on the next frame.</summary>
-        public static void Post(Action action) { mainThread.Enqueue(action); }
+        public static void Post(Action action) { Post(action, Generation); }
+
+        /// <summary>As Post, for work begun in that start of the game.</summary>
+        public static void Post(Action action, int generation)
+        {
+            mainThread.Enqueue(() =>
+            {
+                if (generation == Generation) action();
+            });
+        }
 
         internal static void Schedule(object owner, float delay, float repeat, Action action)
         {
@@ -66,6 +78,7 @@ namespace UnityEngine
             timers.Clear();
             while (mainThread.TryDequeue(out _)) { }
             clock.Restart();
+            Generation++;
             root = new GameObject("Main");
             root.AddComponent<global::Main>();
             root.AddComponent<MgrPockets>();
