@@ -77,7 +77,7 @@ public class DuelTests
         WaitFor(() => Shown("MaskTip_o/Button"), 1);
         Player.Click("MaskTip_o/Button");
         Assert.Equal("LoadingInfo_o", Scene);
-        WaitFor(() => Pk.Received.Contains("alice1 left room 1") || Pk.Server.Push("alice1", "{}") == false);
+        WaitFor(() => !Pk.Server.Push("alice1", "{\"type\":0}"));
         WaitFor(() => Scene == "MainGame_o");
     }
 
@@ -210,7 +210,7 @@ public class DuelTests
         Pk.Push(message);
         WaitFor(() => Player.Find("Confirm_o") != null);
         Assert.Equal(title, Text("Confirm_o/Title"));
-        WaitFor(() => Pk.Received.EndsWith("alice1 left room 1") || !Pk.Server.Push("alice1", "{\"type\":0}"));
+        WaitFor(() => !Pk.Server.Push("alice1", "{\"type\":0}"));
         Player.Click("Confirm_o/Btn2");
         Assert.Equal("LoadingInfo_o", Scene);
     }

@@ -82,7 +82,7 @@ namespace Pomelo.DotNetClient
                     var route = (string)packet["route"];
                     lock (pending)
                     {
-                        if (packet["id"] != null && pending.Remove((int)packet["id"], out action)) { }
+                        if (packet["id"] != null) pending.Remove((int)packet["id"], out action);
                         else if (route != null) handlers.TryGetValue(route, out action);
                     }
                     if (action != null) Player.Post(() => action(new Message(route, body)), generation);
