@@ -345,6 +345,7 @@ public class MainGame : Storyboard
 		config.SetButton2Text(MgrMultiLanguage.GetString("nomal.ok"));
 		config.SetCallback(delegate (int i)
 		{
+			MgrPopup.Hide(StyleConfig.Format("MaskTip"), 0.1f);
 			MgrScene.GotoScene(StyleConfig.Format("LoadingInfo"), new LoadingInfo.LoadingInfoConfig(GameConfig.account, 0), SceneAnimation.none);
 			this.tabPK.SetActive(false);
 		});
@@ -358,6 +359,7 @@ public class MainGame : Storyboard
 		config.SetButton2Text(MgrMultiLanguage.GetString("nomal.ok"));
 		config.SetCallback(delegate (int i)
 		{
+			MgrPopup.Hide(StyleConfig.Format("MaskTip"), 0.1f);
 			MgrScene.GotoScene(StyleConfig.Format("LoadingInfo"), new LoadingInfo.LoadingInfoConfig(GameConfig.account, 0), SceneAnimation.none);
 			this.tabPK.SetActive(false);
 		});

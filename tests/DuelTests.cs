@@ -198,20 +198,21 @@ public class DuelTests
     }
 
     [Theory]
-    [InlineData("{\"type\":7,\"winner\":\"alice1\"}", "Victory")]
-    [InlineData("{\"type\":7,\"winner\":\"bob1\"}", "Defeat")]
-    [InlineData("{\"type\":23,\"winner\":\"alice1\"}", "Opponent left")]
-    [InlineData("{\"type\":122}", "Version")]
-    [InlineData("{\"type\":123}", "Combat power")]
-    [InlineData("{\"type\":124,\"msg\":\"room closed\"}", "error")]
-    public void EndOfTheDuelDisconnectsConfirmsAndReloads(string message, string title)
+    [InlineData("{\"type\":7,\"winner\":\"alice1\"}", "Victory", true)]
+    [InlineData("{\"type\":7,\"winner\":\"bob1\"}", "Defeat", true)]
+    [InlineData("{\"type\":23,\"winner\":\"alice1\"}", "Opponent left", true)]
+    [InlineData("{\"type\":122}", "Version", false)]
+    [InlineData("{\"type\":123}", "Combat power", false)]
+    [InlineData("{\"type\":124,\"msg\":\"room closed\"}", "error", false)]
+    public void EndOfTheDuelDisconnectsConfirmsAndReloads(string message, string title, bool matched)
     {
-        Pk.Matched();
+        if (matched) Pk.Matched(); else Pk.Matching();
         Pk.Push(message);
         WaitFor(() => Player.Find("Confirm_o") != null);
         Assert.Equal(title, Text("Confirm_o/Title"));
         WaitFor(() => !Pk.Server.Push("alice1", "{\"type\":0}"));
         Player.Click("Confirm_o/Btn2");
         Assert.Equal("LoadingInfo_o", Scene);
+        Assert.Null(Player.Find("MaskTip_o"));
     }
 }
