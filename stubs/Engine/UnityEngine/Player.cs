@@ -173,6 +173,11 @@ namespace UnityEngine
 
         public static void Click(string path)
         {
+            if (root.transform.GetChildByPath("Mask").gameObject.active)
+            {
+                Console.WriteLine("covered by the loading mask: " + path);
+                return;
+            }
             var go = Open(path);
             if (go == null) return;
             if (!go.activeInHierarchy)
@@ -209,13 +214,14 @@ namespace UnityEngine
             if (go != null) go.GetComponent<Dropdown>().value = index;
         }
 
-        /// <summary>Every active object under the scene and popup roots, with its texts.</summary>
+        /// <summary>Every active object under the scene and popup roots, then the loading mask, with their texts.</summary>
         public static string Show()
         {
             var sb = new StringBuilder();
             foreach (var viewRoot in new[] { "SceneViewRoot", "PopupViewRoot" })
                 foreach (var child in root.transform.GetChildByPath(viewRoot).children.ToArray())
                     Print(sb, child.gameObject, 0);
+            Print(sb, root.transform.GetChildByPath("Mask").gameObject, 0);
             return sb.ToString();
         }
 
