@@ -73,7 +73,8 @@ public class CheckUpdate : Storyboard
                     // 检测版本
                     Check((CheckedInfo info) => {
                         // Null means the request did not finish, for example on the two-second
-                        // timeout. The game continues to the menu anyway.
+                        // timeout, or the server answered an error or a body that is not the
+                        // version info. The game continues to the menu anyway.
                         if (info == null) {
                             title.text = MgrMultiLanguage.GetString("checkupdate.error");
 
@@ -148,10 +149,17 @@ public class CheckUpdate : Storyboard
            HTTPMethods.Get,
            (originalRequest, response) =>
            {
-               if (originalRequest.State == HTTPRequestStates.Finished)
+               if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                {
                    Log.Debug("Check Update", response.DataAsText);
-                   var checkInfo = JsonConvert.DeserializeObject<CheckedInfo>(response.DataAsText);
+                   CheckedInfo checkInfo = null;
+                   try
+                   {
+                       checkInfo = JsonConvert.DeserializeObject<CheckedInfo>(response.DataAsText);
+                   }
+                   catch (JsonException)
+                   {
+                   }
                    callback(checkInfo);
                }
                else

@@ -456,12 +456,14 @@ public class MainGame : Storyboard
 		if (this.CheckCombatPower(foh.ToString()))
 		{
 			MgrPopup.Show(StyleConfig.Format("MaskTip"), MgrMultiLanguage.GetString("masktip.connecting"), 0.1f);
-			// A reply carrying an "error" key shows a failure popup and leaves the MaskTip popup
-			// in place. Matching starts only after the hall has been entered.
+			// A reply carrying an "error" key hides the MaskTip popup, closes the connection and
+			// shows a failure popup. Matching starts only after the hall has been entered.
 			this.serverConnection.ConnectServerAndEnterHall(foh.ToString(), delegate (Pomelo.DotNetClient.Message data)
 			{
 				if (data.jsonObj.ContainsKey("error"))
 				{
+					MgrPopup.Hide(StyleConfig.Format("MaskTip"), 0.1f);
+					this.serverConnection.Disconnect();
 					ConfirmConfig c = new ConfirmConfig(MgrMultiLanguage.GetString("nomal.tips"), MgrMultiLanguage.GetString("game.pk.connect.failed"));
 					c.SetButton2Text(MgrMultiLanguage.GetString("nomal.ok"));
 					c.SetCallback(delegate (int i)
@@ -766,10 +768,10 @@ public class MainGame : Storyboard
 								{
 									MgrEOSMainnet.LoadStatusInfo(GameConfig.account, delegate(PlayerPKStatus __res)
 									{
-										// On a null status the mask stays shown, because HideMask
-										// runs only on the success path.
+										// On a null status the mask is hidden before the error is shown.
 										if(__res == null)
 										{
+											GameConfig.mgrPockets.HideMask();
 											ConfirmConfig _config = new ConfirmConfig(MgrMultiLanguage.GetString("nomal.error"), MgrMultiLanguage.GetString("nomal.unknownerror"));
 											_config.SetButton2Text(MgrMultiLanguage.GetString("nomal.ok"));
 											_config.SetCallback(delegate (int i)

@@ -96,12 +96,13 @@ public class Menu : Storyboard
             dropdownEOSAPI.value = MgrAppData.currSelectedApi;
 
             // A stored index that lands on the "Add API Endpoint" entry is stepped back to the
-            // last real endpoint, so the input popup is not opened.
+            // last real endpoint, so the input popup is not opened; a real endpoint is then
+            // selected either way.
             if(dropdownEOSAPI.value == dropdownEOSAPI.options.Count - 1)
             {
                 dropdownEOSAPI.value -= 1;
             }
-            else
+            if(dropdownEOSAPI.value < dropdownEOSAPI.options.Count - 1)
             {
                 OnSelectAPIEndpoint(dropdownEOSAPI.value);
             }

@@ -34,8 +34,8 @@ public class TokenPocket : PocketImpl {
         // callback by this value.
         currActionUUID = "tp_auth";
         if (isAndroid) {
-            // The login request is built as a literal JSON text. Its "expired" value is fixed here
-            // rather than taken from expiredTimestamp.
+            // The login request is built as a literal JSON text, with the expiredTimestamp that
+            // every other request carries.
             String loginJsonString = "{\n" +
                                      " \"protocol\": \"TokenPocket\",\n" +
                                      " \"version\": \"1.0\",\n" +
@@ -44,7 +44,7 @@ public class TokenPocket : PocketImpl {
                                      " \"action\": \"login\",\n" +
                                      " \"actionId\": \"tp_auth\",\n" +
                                      " \"callbackUrl\": \"\",\n" +
-                                     " \"expired\": 1542392547,\n" +
+                                     " \"expired\": " + expiredTimestamp + ",\n" +
                                      " \"memo\": \"EOSKnights PK\"\n" +
                                      "}";
             tokenPocketAndroid.authLogin(loginJsonString);

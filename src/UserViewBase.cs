@@ -201,8 +201,9 @@ public class UserViewBase: MonoBehaviour
         /// </summary>
         public void ShowAttackedAnim() {
             anim.SetActive(true);
-            // The popup hides itself after half a second; a second hit within that time schedules
-            // another hide and shows the popup again.
+            // The popup hides itself half a second after the latest hit; a second hit within that
+            // time cancels the earlier pending hide.
+            this.CancelInvoke();
             this.Invoke("HideAttackedAnim", 0.5f);
         }
 

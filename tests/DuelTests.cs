@@ -64,6 +64,7 @@ public class DuelTests
         Player.Click("MainGame_o/Tab2/FOH1");
         WaitFor(() => Player.Find("Confirm_o") != null);
         Assert.Equal("Could not connect to the server.", Text("Confirm_o/Content"));
+        WaitFor(() => Player.Find("MaskTip_o") == null);
     }
 
     [Fact]

@@ -51,10 +51,15 @@ public class StartAndMenuTests
     }
 
     [Fact]
-    public void UnreachableUpdateServerShowsTheErrorThenMenu()
+    public void UnreachableOrBrokenUpdateServerShowsTheErrorThenMenu()
     {
         Boot();
         GameConfig.checkUpdateUrl = "http://127.0.0.1:" + FreePort() + "/ck.json";
+        WaitFor(() => Text("CheckUpdate/Text") == "Update check failed");
+        WaitFor(() => Scene == "Menu_o");
+
+        Serve("/ck.json", "<html>502 Bad Gateway</html>");
+        Boot();
         WaitFor(() => Text("CheckUpdate/Text") == "Update check failed");
         WaitFor(() => Scene == "Menu_o");
     }
@@ -85,6 +90,8 @@ public class StartAndMenuTests
         Player.Click("Confirm_o/Btn1");
         Assert.Equal(new[] { "two" }, MgrAppData.apiEndpoints.Select(e => e.shortName));
 
+        MgrAppData.currSelectedApi = 1;
+        GameConfig.currApiUrl = "";
         ToMenu(dir);
         Assert.Equal(new[] { "two", "Add API Endpoint" }, Player.Find("Menu_o/Top2/Dropdown").GetComponent<Dropdown>().options.Select(o => o.text));
         Assert.Equal("http://127.0.0.1:9/two", GameConfig.currApiUrl);

@@ -14,6 +14,11 @@ public class WalletTests
         WalletLogin(wallet, "alice1");
         WaitFor(() => Scene == "MainGame_o");
         Assert.Equal("alice1", GameConfig.account);
+        if (wallet == "TokenPocket")
+        {
+            var expired = System.Text.RegularExpressions.Regex.Match(Output.ToString(), "\"action\": \"login\",[^}]*\"expired\": (\\d+)");
+            Assert.True(long.Parse(expired.Groups[1].Value) > DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        }
 
         WalletLogin(wallet, "alice1@owner");
         WaitFor(() => Player.Find("Confirm_o") != null);
@@ -134,8 +139,21 @@ public class WalletTests
         TP.TPSDK.paid = true;
         Player.Click("MainGame_o/Tab3/BtnJoinTour");
         WaitFor(() => MaskShown);
+        var status = Chain.Row("status", "alice1");
+        status.Remove();
+        Environment.SetEnvironmentVariable("WALLET_ACCOUNT", null);
+        WaitFor(() => Player.Find("Confirm_o") != null, 7);
+        Assert.Equal("Something went wrong, please try again later.", Text("Confirm_o/Content"));
+        Assert.False(MaskShown);
+        Player.Click("Confirm_o/Btn2");
+
+        ((JArray)Chain.Node.Data["eosknightspk"]["status"]).Add(status);
+        Environment.SetEnvironmentVariable("WALLET_ACCOUNT", "alice1");
+        var before = Output.ToString().Length;
+        Player.Click("MainGame_o/Tab3/BtnJoinTour");
+        WaitFor(() => MaskShown);
         Chain.Row("status", "alice1")["tourstat"] = 41;
-        WaitFor(() => Player.Find("MaskTip_o") != null, 7);
+        WaitFor(() => Output.ToString().Substring(before).Contains("ShowPopup MaskTip_o"), 7);
         Assert.Equal(41, GameConfig.statusInfo.tourstat);
         Assert.False(MaskShown);
     }

@@ -18,6 +18,7 @@ namespace BestHTTP
     public class HTTPResponse
     {
         public int StatusCode { get; internal set; }
+        public bool IsSuccess { get { return (StatusCode >= 200 && StatusCode < 300) || StatusCode == 304; } }
         public byte[] Data { get; internal set; }
         public string DataAsText { get { return System.Text.Encoding.UTF8.GetString(Data); } }
     }
