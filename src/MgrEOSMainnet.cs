@@ -56,13 +56,14 @@ public class MgrEOSMainnet
 
     /// <summary>
     /// The callback gets true plus "15" and the row's dt when the account is listed. It gets false
-    /// plus "" when the account is not listed, and null plus "" when the request did not finish.
+    /// plus "" when the account is not listed, and null plus "" when the request did not finish
+    /// or the node answered an error status.
     /// </summary>
     public static void LoadBlacklist(string account, Action<bool?, string> callback)
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadBlacklist", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -108,7 +109,7 @@ public class MgrEOSMainnet
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadKnightsInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -150,13 +151,13 @@ public class MgrEOSMainnet
 
     /// <summary>
     /// Calls back with an empty KnightSkillsInfo when there is no row or the row is another owner's,
-    /// and with null when the request did not finish.
+    /// and with null when the request did not finish or the node answered an error status.
     /// </summary>
     public static void LoadSkillInfo(string account, Action<KnightSkillsInfo> callback)
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadSkillInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -197,7 +198,7 @@ public class MgrEOSMainnet
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadStatusInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -249,13 +250,13 @@ public class MgrEOSMainnet
 
     /// <summary>
     /// An empty PlayerPKTickets means no row for this account, while null means the request did not
-    /// finish.
+    /// finish or the node answered an error status.
     /// </summary>
     public static void LoadTicketsInfo(string account, Action<PlayerPKTickets> callback)
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadTicketsInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -290,13 +291,13 @@ public class MgrEOSMainnet
 
     /// <summary>
     /// Same contract as the tickets loader: an empty PlayerPKRecords for no matching row, null on
-    /// transport failure.
+    /// transport failure or an error status.
     /// </summary>
     public static void LoadRecordsInfo(string account, Action<PlayerPKRecords> callback)
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadRecordsInfo", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -337,7 +338,7 @@ public class MgrEOSMainnet
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadGifts", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);
@@ -380,7 +381,7 @@ public class MgrEOSMainnet
     {
         var request = new HTTPRequest(new Uri(GameConfig.apiUrlKnight), HTTPMethods.Post, (originalRequest, response) =>
                 {
-                    if (originalRequest.State == HTTPRequestStates.Finished)
+                    if (originalRequest.State == HTTPRequestStates.Finished && response.IsSuccess)
                     {
                         XLAF.Public.Log.Debug("LoadTournament", response.DataAsText);
                         var resp = JsonConvert.DeserializeObject<JContainer>(response.DataAsText);

@@ -34,6 +34,7 @@ public class MainScreenTests
 
     [Theory]
     [InlineData("alice1", "down", "Failed to check the blacklist")]
+    [InlineData("alice1", "page", "Failed to check the blacklist")]
     [InlineData("zzzz", "", "Failed to load knights (three knights are needed)")]
     [InlineData("carol1", "", "Failed to load knights (three knights are needed)")]
     [InlineData("solo1", "", "Failed to load knights (three knights are needed)")]
@@ -42,7 +43,7 @@ public class MainScreenTests
     {
         Chain.Reset();
         ToMenu();
-        GameConfig.currApiUrl = node == "down" ? "http://127.0.0.1:" + FreePort() : Chain.Url;
+        GameConfig.currApiUrl = node == "down" ? "http://127.0.0.1:" + FreePort() : node == "page" ? "http://127.0.0.1:" + WebPort : Chain.Url;
         Player.Click("Menu_o/TempLogin");
         Player.Type("InputAccount_o/Background/InputField", account);
         Player.Click("InputAccount_o/Background/BtnOK");
