@@ -104,7 +104,7 @@ public class LoadingInfo : Storyboard {
             if (null == tickets) {
                 LoadError(MgrMultiLanguage.GetString("loading.tickets.error"));
             } else {
-                GameConfig.ticketsInfo = (PlayerPKTickets)tickets;
+                GameConfig.ticketsInfo = tickets;
                 LoadPKRecords();
             }
         });
@@ -115,7 +115,7 @@ public class LoadingInfo : Storyboard {
             if (null == records) {
                 LoadError(MgrMultiLanguage.GetString("loading.records.error"));
             } else {
-                GameConfig.recordsInfo = (PlayerPKRecords)records;
+                GameConfig.recordsInfo = records;
                 LoadPKGifts();
             }
         });
@@ -126,7 +126,7 @@ public class LoadingInfo : Storyboard {
             if (null == gifts) {
                 LoadError(MgrMultiLanguage.GetString("loading.gifts.error"));
             } else {
-                GameConfig.giftsInfo = (PlayerPKGifts)gifts;
+                GameConfig.giftsInfo = gifts;
                 LoadPKTournament();
             }
         });
@@ -137,7 +137,7 @@ public class LoadingInfo : Storyboard {
             if (null == tournament) {
                 LoadError(MgrMultiLanguage.GetString("loading.tour.error"));
             } else {
-                GameConfig.tournamentInfo = (PlayerPKTournaments)tournament;
+                GameConfig.tournamentInfo = tournament;
                 LoadFinished();
             }
         });

@@ -169,18 +169,12 @@ public class MainGame : Storyboard
 	public void UseSkillResult(PKReceiveUseSkillResult result)
 	{
 		this.ignoreKnightClick = false;
-		Log.Debug(new object[]
-		{
-			"技能使用结果"
-		});
+		Log.Debug("技能使用结果");
 		// Only the local player's mage value and skill list change, and only when the local player
 		// cast the skill. Skill 37 sets isdouble, and any other skill of ours clears it.
 		if (result.IsMeUsedSkill(this.isUser1))
 		{
-			Log.Debug(new object[]
-			{
-				"是我使用的技能"
-			});
+			Log.Debug("是我使用的技能");
 			if (result.skill.code == 37)
 			{
 				this.userDown.isdouble = true;
@@ -194,10 +188,7 @@ public class MainGame : Storyboard
 		}
 		else
 		{
-			Log.Debug(new object[]
-			{
-				"不是我使用的技能"
-			});
+			Log.Debug("不是我使用的技能");
 		}
 		switch (result.skill.code)
 		{
@@ -500,8 +491,7 @@ public class MainGame : Storyboard
 			num += current.combatPower;
 		}
 		GameConfig.combatPower = num;
-		string key = foh;
-		switch (key)
+		switch (foh)
 		{
 			case "1":
 				return 0 <= num && num <= 20000;
@@ -651,12 +641,7 @@ public class MainGame : Storyboard
 			{
 				GameConfig.mgrPockets.GetGift(delegate (PocketBaseData res)
 				{
-					Log.Debug(new object[]
-					{
-						"GetGift=>res=>",
-						res.isSucceed,
-						res.rawData
-					});
+					Log.Debug("GetGift=>res=>", res.isSucceed, res.rawData);
 					if (res.isSucceed)
 					{
 						GameConfig.mgrPockets.ShowMask();
@@ -755,12 +740,7 @@ public class MainGame : Storyboard
 						// and 'S', not the exact suffix " EOS".
 						GameConfig.mgrPockets.JoinTour(GameConfig.tournamentInfo.regfee.TrimEnd(" EOS".ToCharArray()), delegate (PocketBaseData res)
 						{
-							Log.Debug(new object[]
-							{
-								"JoinTour=>res=>",
-								res.isSucceed,
-								res.rawData
-							});
+							Log.Debug("JoinTour=>res=>", res.isSucceed, res.rawData);
 							if (res.isSucceed)
 							{
 								GameConfig.mgrPockets.ShowMask();
@@ -808,10 +788,7 @@ public class MainGame : Storyboard
 			{
 				base.CancelInvoke();
 				MgrAudio.StopSound();
-				Log.Debug(new object[]
-				{
-					"点击 回合结束 按钮"
-				});
+				Log.Debug("点击 回合结束 按钮");
 				this.serverConnection.EndTurn();
 			}
 			// The click sound plays for every button press that begins, whether or not its name is
@@ -1057,9 +1034,7 @@ public class MainGame : Storyboard
 		{
 			base.transform.GetChild<Text>("Tab3/MyRank/Text").text = MgrMultiLanguage.GetString("game.tour.notjoin");
 		}
-		base.transform.GetChild<Text>("Tab3/BtnJoinTour/TimesBg/Text").text = MgrMultiLanguage.GetString("game.pk.remain", new object[]{
-			(n == -1) ? "-" : n.ToString()
-		});
+		base.transform.GetChild<Text>("Tab3/BtnJoinTour/TimesBg/Text").text = MgrMultiLanguage.GetString("game.pk.remain", (n == -1) ? "-" : n.ToString());
 		base.transform.GetChild<Text>("Tab3/BtnJoinTour/Text").text = GameConfig.tournamentInfo.GetTourNameWithLanguage();
 		base.transform.GetChild<Text>("Tab3/BtnJoinTour/ImgSponsor/Text").text = MgrMultiLanguage.GetString("game.pk.sponsor");
 	}
@@ -1080,10 +1055,7 @@ public class MainGame : Storyboard
 			base.CancelInvoke();
 			if (!this.mask.activeSelf)
 			{
-				Log.Debug(new object[]
-				{
-					"时间到，回合结束"
-				});
+				Log.Debug("时间到，回合结束");
 				this.serverConnection.EndTurn();
 			}
 		}

@@ -310,7 +310,6 @@ public class PopSettings : Storyboard
             var record = GameConfig.recordsInfo.recordlist[i].Split(':');
             var accs = record[0].Split('-');
             var winacc = record[1] == "1" ? accs[0] : accs[1];
-            var loseacc = record[2];
             var acc1 = GameConfig.account;
             var acc2 = accs[0] == GameConfig.account ? accs[1] : accs[0];
 
