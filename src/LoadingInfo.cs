@@ -60,18 +60,18 @@ public class LoadingInfo : Storyboard {
 
     private void LoadKnightsInfo() {
         progress.text = MgrMultiLanguage.GetString("loading.knights");
-        MgrEOSMainnet.LoadKnightsInfo(loadingInfoConfig.account, delegate(List<KnightsInfo> list1) {
+        MgrEOSMainnet.LoadKnightsInfo(loadingInfoConfig.account, delegate(List<KnightsInfo> knights) {
             // Fewer than three knights is treated as a failed load; a null list would throw here
             // rather than reach LoadError.
-            if (list1.Count < 3) {
+            if (knights.Count < 3) {
                 LoadError(MgrMultiLanguage.GetString("loading.knights.error"));
             } else {
-                foreach (KnightsInfo knightInfo in list1) {
+                foreach (KnightsInfo knightInfo in knights) {
                     // Max HP is initialised before the list is published to GameConfig, so later
                     // readers see initialised knights.
                     knightInfo.InitMaxHP();
                 }
-                GameConfig.knightsInfo = list1;
+                GameConfig.knightsInfo = knights;
                 LoadSkillInfo();
             }
         });
@@ -191,9 +191,9 @@ public class LoadingInfo : Storyboard {
         // Guards against frames before CreateScene has found the icon.
         if (null == icon)
             return;
-        var btn = icon.localEulerAngles;
+        var angles = icon.localEulerAngles;
         // Rotates 0.2 degrees per frame, so the spin speed depends on frame rate.
-        btn.z += 0.2f;
-        icon.localEulerAngles = btn;
+        angles.z += 0.2f;
+        icon.localEulerAngles = angles;
     }
 }

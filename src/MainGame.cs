@@ -376,11 +376,11 @@ public class MainGame : Storyboard
 	private bool HasSkill(List<KnightSkillsInfo.Skill> skills, int skillCode, out int level)
 	{
 		level = 0;
-		foreach (KnightSkillsInfo.Skill current in skills)
+		foreach (KnightSkillsInfo.Skill skill in skills)
 		{
-			if (current.code == skillCode)
+			if (skill.code == skillCode)
 			{
-				level = current.level;
+				level = skill.level;
 				return true;
 			}
 		}
@@ -484,23 +484,23 @@ public class MainGame : Storyboard
 	/// </summary>
 	private bool CheckCombatPower(string foh)
 	{
-		int num = 0;
-		foreach (KnightsInfo current in GameConfig.knightsInfo)
+		int total = 0;
+		foreach (KnightsInfo knight in GameConfig.knightsInfo)
 		{
-			current.combatPower = current.CalculatCombatPower();
-			num += current.combatPower;
+			knight.combatPower = knight.CalculatCombatPower();
+			total += knight.combatPower;
 		}
-		GameConfig.combatPower = num;
+		GameConfig.combatPower = total;
 		switch (foh)
 		{
 			case "1":
-				return 0 <= num && num <= 20000;
+				return 0 <= total && total <= 20000;
 			case "2":
-				return 20001 <= num && num <= 40000;
+				return 20001 <= total && total <= 40000;
 			case "3":
-				return 40001 <= num && num <= 60000;
+				return 40001 <= total && total <= 60000;
 			case "4":
-				return 60001 <= num;
+				return 60001 <= total;
 			case "5":
 				return true;
 			case "6":
@@ -822,23 +822,23 @@ public class MainGame : Storyboard
 			base.transform.GetChild(string.Format("Tab1/{0}/AT/Text", i)).GetComponent<Text>().text = GameConfig.knightsInfo[i].attack.ToString();
 			base.transform.GetChild(string.Format("Tab1/{0}/DE/Text", i)).GetComponent<Text>().text = GameConfig.knightsInfo[i].defense.ToString();
 			base.transform.GetChild(string.Format("Tab1/{0}/LU/Text", i)).GetComponent<Text>().text = GameConfig.knightsInfo[i].luck.ToString();
-			Transform transform = base.transform.GetChild(string.Format("Tab1/{0}/SK", i));
-			List<KnightSkillsInfo.Skill> list = new List<KnightSkillsInfo.Skill>();
+			Transform skillSlots = base.transform.GetChild(string.Format("Tab1/{0}/SK", i));
+			List<KnightSkillsInfo.Skill> skills = new List<KnightSkillsInfo.Skill>();
 			if (i == 0)
 			{
-				list = GameConfig.skillInfo.knight_skill;
+				skills = GameConfig.skillInfo.knight_skill;
 			}
 			else
 			{
 				if (i == 1)
 				{
-					list = GameConfig.skillInfo.archer_skill;
+					skills = GameConfig.skillInfo.archer_skill;
 				}
 				else
 				{
 					if (i == 2)
 					{
-						list = GameConfig.skillInfo.mage_skill;
+						skills = GameConfig.skillInfo.mage_skill;
 					}
 				}
 			}
@@ -848,12 +848,12 @@ public class MainGame : Storyboard
 				// the mage's slots run 31..38.
 				int skillCode = (i + 1) * 10 + (j + 1);
 				int level = 0;
-				bool flag = this.HasSkill(list, skillCode, out level);
-				transform.GetChild(string.Format("Skill{0}/Level", j + 1)).gameObject.SetActive(flag);
-				transform.GetChild(string.Format("Skill{0}/Lock", j + 1)).gameObject.SetActive(!flag);
-				if (flag)
+				bool hasSkill = this.HasSkill(skills, skillCode, out level);
+				skillSlots.GetChild(string.Format("Skill{0}/Level", j + 1)).gameObject.SetActive(hasSkill);
+				skillSlots.GetChild(string.Format("Skill{0}/Lock", j + 1)).gameObject.SetActive(!hasSkill);
+				if (hasSkill)
 				{
-					transform.GetChild<Text>(string.Format("Skill{0}/Level/Text", j + 1)).text = level.ToString();
+					skillSlots.GetChild<Text>(string.Format("Skill{0}/Level/Text", j + 1)).text = level.ToString();
 				}
 			}
 		}
@@ -943,13 +943,13 @@ public class MainGame : Storyboard
 	{
 		for (int i = 0; i < 5; i++)
 		{
-			GameObject gameObject = this.skillHistory.transform.GetChild(i).gameObject;
-			if (!gameObject.activeSelf)
+			GameObject slot = this.skillHistory.transform.GetChild(i).gameObject;
+			if (!slot.activeSelf)
 			{
 				// Icons fill the five history slots in order. A sixth skill in the same turn is
 				// not shown, and YourTurn clears all the slots.
-				gameObject.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/" + (StyleConfig.isOfficial ? "OfficialStyle" : "SpecialStyle") + "/skills/skill_" + skill.code.ToString());
-				gameObject.SetActive(true);
+				slot.GetComponent<Image>().sprite = Resources.Load<Sprite>("Images/" + (StyleConfig.isOfficial ? "OfficialStyle" : "SpecialStyle") + "/skills/skill_" + skill.code.ToString());
+				slot.SetActive(true);
 				break;
 			}
 		}
@@ -1015,14 +1015,14 @@ public class MainGame : Storyboard
 		}
 		foreach (PlayerPKTournaments.Tourplayer tourplayer in GameConfig.tournamentInfo.players)
 		{
-			GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(tmprank);
-			gameObject.transform.SetParent(content);
-			gameObject.SetActive(true);
-			gameObject.GetChild<Text>("Text").text = tourplayer.ToRecord(rank);
+			GameObject row = UnityEngine.Object.Instantiate<GameObject>(tmprank);
+			row.transform.SetParent(content);
+			row.SetActive(true);
+			row.GetChild<Text>("Text").text = tourplayer.ToRecord(rank);
 			if (tourplayer.acc == GameConfig.account)
 			{
 				base.transform.GetChild<Text>("Tab3/MyRank/Text").text = tourplayer.ToRecord(rank);
-				gameObject.GetChild<Text>("Text").color = Color.red;
+				row.GetChild<Text>("Text").color = Color.red;
 				// Remaining attempts are 3 minus failures. n stays -1 and shows "-" when the
 				// player is not listed.
 				n = 3 - tourplayer.fail;
@@ -1067,8 +1067,8 @@ public class MainGame : Storyboard
 		{
 			// The offset is |sin(t·2)|, which adds 0..10 to y=70, so the image bounces between 70
 			// and 80 with a period of about 1.57 s.
-			float num = Mathf.Abs(Mathf.Sin((Time.time - this.startTime) * this.duration));
-			this.sponsor.transform.SetY(70f + num * 10f, true);
+			float offset = Mathf.Abs(Mathf.Sin((Time.time - this.startTime) * this.duration));
+			this.sponsor.transform.SetY(70f + offset * 10f, true);
 		}
 	}
 }

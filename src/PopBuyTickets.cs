@@ -51,12 +51,12 @@ public class PopBuyTickets : Storyboard
             {
                 // Every button except BtnExit is a buy button. The type is the single character at
                 // index 3 of the parent's name. A parent name shorter than four characters throws.
-                var eosType = e.target.transform.parent.name.Substring(3, 1);
+                var foh = e.target.transform.parent.name.Substring(3, 1);
                 // The button's own name must parse as an integer count. Otherwise Convert throws
                 // FormatException before the mask appears.
                 var times = Convert.ToInt32(e.target.name);
                 GameConfig.mgrPockets.ShowMask();
-                GameConfig.mgrPockets.BuyTickets(eosType, times, (res)=>{
+                GameConfig.mgrPockets.BuyTickets(foh, times, (res)=>{
                     Log.Debug("BtnBuyTickets=>res=>",res.isSucceed,res.rawData);
                     if(res.isSucceed) {
                         ShowPocketSucceed();

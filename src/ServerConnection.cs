@@ -169,8 +169,8 @@ public class ServerConnection {
                 maingame.InvalidVersion(invalidversion);
                 break;
             case PKReceiveCombatPowerNotMatch.CODE:
-                var povernotmatch = json.ToObject<PKReceiveCombatPowerNotMatch>();
-                maingame.CombatPowerNotMatch(povernotmatch);
+                var powernotmatch = json.ToObject<PKReceiveCombatPowerNotMatch>();
+                maingame.CombatPowerNotMatch(powernotmatch);
                 break;
             case PKReceiveOtherError.CODE:
                 var othererror = json.ToObject<PKReceiveOtherError>();
