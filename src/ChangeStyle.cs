@@ -57,12 +57,12 @@ public class ChangeStyle : Storyboard
 
 	}
 
-	public override void OverlayBegan(string overlaySceneceneName)
+	public override void OverlayBegan(string overlaySceneName)
 	{
 
 	}
 
-	public override void OverlayEnded(string overlaySceneceneName)
+	public override void OverlayEnded(string overlaySceneName)
 	{
 
 	}

@@ -234,12 +234,12 @@ public class CheckUpdate : Storyboard
 
 	}
 
-	public override void OverlayBegan(string overlaySceneceneName)
+	public override void OverlayBegan(string overlaySceneName)
 	{
 
 	}
 
-	public override void OverlayEnded(string overlaySceneceneName)
+	public override void OverlayEnded(string overlaySceneName)
 	{
 
 	}

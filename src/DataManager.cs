@@ -110,7 +110,7 @@ public class KnightsInfo
     /// Rounds up the weighted stat sum. For example, attack 100, defense 50, luck 10 and hp 500
     /// gives 150 + 40 + 1 + 500 = 691. Fractional parts always round up, so 690.1 becomes 691.
     /// </summary>
-    public int CalculatCombatPower()
+    public int CalculateCombatPower()
     {
         return Mathf.CeilToInt(attack * 1.5f + defense * 0.8f + luck * 0.1f + hp);
     }

@@ -182,8 +182,8 @@ public class LoadingInfo : Storyboard {
     public override void WillExitScene() {}
     public override void ExitScene() {}
     public override void DestroyScene() {}
-    public override void OverlayBegan(string overlaySceneceneName) {}
-    public override void OverlayEnded(string overlaySceneceneName) {}
+    public override void OverlayBegan(string overlaySceneName) {}
+    public override void OverlayEnded(string overlaySceneName) {}
     public override void UpdateLanguage() {}
     public override void AndroidGoBack() {}
 

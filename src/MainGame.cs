@@ -487,7 +487,7 @@ public class MainGame : Storyboard
 		int total = 0;
 		foreach (KnightsInfo knight in GameConfig.knightsInfo)
 		{
-			knight.combatPower = knight.CalculatCombatPower();
+			knight.combatPower = knight.CalculateCombatPower();
 			total += knight.combatPower;
 		}
 		GameConfig.combatPower = total;
@@ -900,13 +900,13 @@ public class MainGame : Storyboard
 	{
 	}
 
-	public override void OverlayBegan(string overlaySceneceneName)
+	public override void OverlayBegan(string overlaySceneName)
 	{
 	}
 
-	public override void OverlayEnded(string overlaySceneceneName)
+	public override void OverlayEnded(string overlaySceneName)
 	{
-		if (overlaySceneceneName.StartsWith("PopBuyTickets"))
+		if (overlaySceneName.StartsWith("PopBuyTickets"))
 		{
 			this.UpdateTickets();
 		}

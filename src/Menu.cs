@@ -254,14 +254,14 @@ public class Menu : Storyboard
     }
 
     //场景每次被覆盖时会调用一次
-    public override void OverlayBegan(string overlaySceneceneName)
+    public override void OverlayBegan(string overlaySceneName)
     {
 
     }
 
-    public override void OverlayEnded(string overlaySceneceneName)
+    public override void OverlayEnded(string overlaySceneName)
     {
-        if (overlaySceneceneName.StartsWith("InputAPIEndpoint")) {
+        if (overlaySceneName.StartsWith("InputAPIEndpoint")) {
             RefreshEndPoints(true);
         }
     }

@@ -327,7 +327,7 @@ public class TokenPocket : PocketImpl {
     /// Single reply handler for every iOS request. It routes by currActionUUID, so only the most
     /// recent request is answered.
     /// </summary>
-    private void OnTPCallbaclIOS(TPResponse resp, String srcJSONString)
+    private void OnTPCallbackIOS(TPResponse resp, String srcJSONString)
     {
 
         Debug.LogFormat("TPIOS_TPResponse=\n---------\nresult={0}, \naction={1}, \nsign={2}, \ntxId={3}, \nref={4}, \nwallet={5}\n---------", resp.result, resp.action, resp.sign, resp.txId, resp.Ref, resp.wallet);

@@ -168,7 +168,7 @@ public class MainScreenTests
         Play("alice1");
         Player.Click("MainGame_o/BtnSettings");
         Assert.Equal("alice1", Text("PopSettings_o/Bg/Acc"));
-        Assert.Equal(GameConfig.knightsInfo.Sum(k => k.CalculatCombatPower()).ToString(), Text("PopSettings_o/Bg/CombatPower"));
+        Assert.Equal(GameConfig.knightsInfo.Sum(k => k.CalculateCombatPower()).ToString(), Text("PopSettings_o/Bg/CombatPower"));
         Assert.Equal("alice1 VS bob1 win", Text("PopSettings_o/Bg/TxtRecords/1"));
         Assert.Equal("alice1 VS bob1 lose", Text("PopSettings_o/Bg/TxtRecords/2"));
         Assert.True(Shown("PopSettings_o/Bg/BtnLogout"));

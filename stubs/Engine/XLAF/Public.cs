@@ -46,8 +46,8 @@ namespace XLAF.Public
         public virtual void WillExitScene() { }
         public virtual void ExitScene() { }
         public virtual void DestroyScene() { }
-        public virtual void OverlayBegan(string overlaySceneceneName) { }
-        public virtual void OverlayEnded(string overlaySceneceneName) { }
+        public virtual void OverlayBegan(string overlaySceneName) { }
+        public virtual void OverlayEnded(string overlaySceneName) { }
         public virtual void UpdateLanguage() { }
         public virtual void AndroidGoBack() { }
 
