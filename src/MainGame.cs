@@ -666,8 +666,8 @@ public class MainGame : Storyboard
 								GameConfig.ticketsInfo = _res;
 								MgrEOSMainnet.LoadStatusInfo(GameConfig.account, delegate(PlayerPKStatus __res)
 								{
-									// A null status here leaves the wallet mask shown, because
-									// HideMask was already called before the ticket check.
+									// The wallet mask was already hidden before the ticket
+									// check, so a null status only shows the error.
 									if(__res == null)
 									{
 										ConfirmConfig _config = new ConfirmConfig(MgrMultiLanguage.GetString("nomal.error"), MgrMultiLanguage.GetString("nomal.unknownerror"));
