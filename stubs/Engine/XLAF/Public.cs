@@ -1,4 +1,4 @@
-// Replacement for the XLAF framework (also written VALRIMEX): scenes and popups as Storyboards under
+// Replacement for the XLAF framework: scenes and popups as Storyboards under
 // the view roots, with the lifecycle calls, taps and helpers that the game uses.
 using System;
 using System.Collections.Generic;
